@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class DetectRotation : MonoBehaviour {
+
+	/// <summary>
+	/// Runs every frame while enabled, but the body is empty.
+	/// </summary>
+	void Update () {
+
+	}
+}
