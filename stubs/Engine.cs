@@ -414,7 +414,7 @@ namespace UnityEngine {
 
 namespace UnityEngine.UI {
 
-	public class Graphic : Behaviour {
+	public class Graphic : MonoBehaviour {
 		public Color color = Color.white;
 	}
 
@@ -432,7 +432,7 @@ namespace UnityEngine.UI {
 		public string text = "";
 	}
 
-	public class Button : Behaviour { }
+	public class Button : MonoBehaviour { }
 }
 
 namespace UnityEngine.SceneManagement {
