@@ -113,8 +113,7 @@ public static class Program {
 		GameObject canvas = Make("Canvas", null, typeof(RectTransform));
 		IntroViewController intro = Make("IntroViewController", canvas, typeof(IntroViewController)).GetComponent<IntroViewController>();
 		intro.settings = Make("StaticSettings", null, typeof(StaticSettings)).GetComponent<StaticSettings>();
-		intro.viewerScreen = Panel("ViewerScreen", canvas);
-		intro.viewerScreen.SetActive(true);
+		intro.viewerScreen = UI<Image>("ViewerScreen", canvas).gameObject;
 		intro.versionLabel = UI<Text>("VersionLabel", intro.viewerScreen);
 		intro.getTheAppCaption = UI<Text>("GetTheAppCaption", intro.viewerScreen);
 		intro.dismissLaunchDialogButton = UI<Button>("DismissLaunchDialogButton", intro.viewerScreen);
