@@ -16,7 +16,7 @@ public class DeselectButtons : MonoBehaviour {
 			image.color = Color.green;
 
 			RectTransform rt = buttons[i].GetComponent<RectTransform>();
-			rt.localScale = Vector2.one;
+			rt.localScale = Vector3.one;
 
 			Animator anim = buttons[i].GetComponent<Animator>();
 			anim.Play ("Normal");

@@ -13,6 +13,7 @@ public class DistributeHotelRoomButtons : MonoBehaviour {
 
 
 	public void CloseSelector(float duration) {
+		StopAllCoroutines();
 		StartCoroutine(AnimatedDistribute(totalAngle, 0.0f, duration));
 	}
 

@@ -73,7 +73,7 @@ public class LobbyViewController : MonoBehaviour {
 			PlayerPrefs.Save();
 		}
 
-		showingOnboarding = true;
+		showingOnboarding = showTutorial != "NO";
 
 		// Not sure if needed yet but registering with Cardboard
 		cardboard.OnBackButton += OnBackButtonHandler;
@@ -828,6 +828,7 @@ public class LobbyViewController : MonoBehaviour {
 			else
 				menuButtons.SetActive(false);
 
+			toggleText.text = "SHOW MENU";
 
 
 		} else if ( !isFading ) {

@@ -6,12 +6,17 @@ using UnityEngine.UI;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// The engine's state is static: one test at a time, each from a freshly loaded intro.
+// The engine's state is static: one test at a time, each from a freshly installed app.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 public class Jobs {
 
-	public Jobs () { Program.Load(); }
+	public Jobs () { Install(); }
+
+	static void Install () {
+		PlayerPrefs.DeleteKey("ShowTutorial");
+		Program.Load();
+	}
 
 	static void Do (params string[] lines) {
 		foreach (string line in lines) Program.Command(line);
@@ -124,6 +129,11 @@ public class Jobs {
 		Do("wait 1.5");
 		Assert.False(lobby.welcomeLogo.gameObject.activeSelf || lobby.welcomeScreen.activeSelf);
 		Assert.True(lobby.onboardingStep1.activeSelf);
+		Program.Load();
+		lobby = Lobby();
+		Do("wait 7.5");
+		Assert.True(lobby.lobbyUI.activeSelf);
+		Assert.False(lobby.onboardingStep1.activeSelf);
 	}
 
 	[Fact]
@@ -141,7 +151,7 @@ public class Jobs {
 		Do("wait 1.1", "OnTopButtonTapped", "wait 7");
 		Assert.True(lobby.lobbyUI.activeSelf);
 		Assert.False(lobby.onboardingStep1.activeSelf || lobby.welcomeScreen.activeSelf);
-		Program.Load();
+		Install();
 		lobby = Lobby();
 		Do("wait 1.1", "OnSkipWelcomeScreen", "wait 0.5", "OnTurnedAwayDuringOnboarding", "wait 0.5");
 		Assert.True(lobby.lobbyUI.activeSelf);
