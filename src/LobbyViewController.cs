@@ -86,15 +86,15 @@ public class LobbyViewController : MonoBehaviour {
 			
 		// Without shared settings this counts as VR mode off, yet the intro still waits for
 		// landscape.
-		bool inCarboardVRMode = false;
+		bool inCardboardVRMode = false;
 
 		if ( StaticSettings.settings != null ) {
 
-			inCarboardVRMode = StaticSettings.settings.useVRMode;
+			inCardboardVRMode = StaticSettings.settings.useVRMode;
 
 		}
 
-		waitingToBeginInstructions.SetActive( inCarboardVRMode );
+		waitingToBeginInstructions.SetActive( inCardboardVRMode );
 
 		Camera mainCamera = Camera.main;
 
