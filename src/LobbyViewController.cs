@@ -399,7 +399,7 @@ public class LobbyViewController : MonoBehaviour {
 
 		Vector3 startPos  = welcomeLogo.transform.localPosition;
 		Vector3 endPos    =  startPos + Vector3.forward * 75.0f;
-		yield return StartCoroutine(AnimateMove(welcomeLogo.transform, startPos, endPos, 0.35f));
+		yield return StartCoroutine(AnimateMove(welcomeLogo.transform, startPos, endPos, duration));
 
 	}
 
