@@ -318,8 +318,6 @@ public class LobbyViewController : MonoBehaviour {
 
 		waitingToStart = false;
 
-		CardboardHead head  =   cardboard.GetComponentInChildren<CardboardHead>(); 
-
 		if ( playIntro ) {
 			
 			yield return new WaitForSeconds(1);
@@ -338,9 +336,7 @@ public class LobbyViewController : MonoBehaviour {
 
 				// Each step fills another 0.2; the last goes from 1 to 1.2, which fillAmount
 				// clamps.
-				IEnumerator coroutine = CircularProgressBarAnimate (progress, progress + progressStep, 1.0f) ;
-				
-				StartCoroutine(coroutine);
+				StartCoroutine(CircularProgressBarAnimate (progress, progress + progressStep, 1.0f));
 
 				welcomeCountdown.text = string.Format("{0}", delay);
 
@@ -350,8 +346,7 @@ public class LobbyViewController : MonoBehaviour {
 				if (delay == 3) {
 
 					/// Spin the welcome logo
-					IEnumerator rotationCo =  SpinLogo(2.0f);
-					StartCoroutine(rotationCo);
+					StartCoroutine(SpinLogo(2.0f));
 
 				}
 
