@@ -60,12 +60,11 @@ public class DistributeHotelRoomButtons : MonoBehaviour {
 	/// </summary>
 	void DistributeTwoRows (float totalAngle) {
 		
-		float topOverhang = Mathf.Ceil(transform.childCount/2.0f);
-		float bottomOverhang = Mathf.Floor(transform.childCount/2.0f); 
-		float increment = totalAngle/topOverhang;
+		float topRowCount = Mathf.Ceil(transform.childCount/2.0f);
+		float bottomRowCount = Mathf.Floor(transform.childCount/2.0f); 
+		float increment = totalAngle/topRowCount;
 
-		float topOffset = increment * 0.5f;
-		float bottomOffset = bottomOverhang < topOverhang ? increment * 0.5f : 0.0f;
+		float topRowOffset = bottomRowCount < topRowCount ? increment * 0.5f : 0.0f;
 
 		int i = 0;
 		Vector3 axis = transform.position;
@@ -77,12 +76,12 @@ public class DistributeHotelRoomButtons : MonoBehaviour {
 			float yAngle = 0.0f;
 			Vector3 yOffset = Vector3.zero;
 
-			if(i<topOverhang) {
-				yAngle = -(totalAngle * 0.50f) + (increment * i) + bottomOffset;
+			if(i<topRowCount) {
+				yAngle = -(totalAngle * 0.50f) + (increment * i) + topRowOffset;
 				yOffset = new Vector3(0, 0.2f, 0);
 			}
 			else {
-				yAngle = -(totalAngle * 0.50f) + (increment * (i-topOverhang)) + increment;
+				yAngle = -(totalAngle * 0.50f) + (increment * (i-topRowCount)) + increment;
 				yOffset = new Vector3(0, -0.2f, 0);
 			}
 				
