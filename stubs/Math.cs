@@ -3,16 +3,6 @@ using System;
 
 namespace UnityEngine {
 
-	public struct Vector2 {
-		public float x, y;
-
-		public Vector2 (float x, float y) { this.x = x; this.y = y; }
-
-		public static Vector2 one { get { return new Vector2(1, 1); } }
-
-		public static implicit operator Vector3 (Vector2 v) { return new Vector3(v.x, v.y, 0); }
-	}
-
 	public struct Vector3 {
 		public float x, y, z;
 
